@@ -174,8 +174,8 @@ namespace Podcaster
             item.media = items[copyfrom].media;
             item.length = items[copyfrom].length;
             item.mediatype = items[copyfrom].mediatype;
-            // timeZone, dateTitle and saved are not copied, so the copy keeps clsItem's defaults
-            // for them.
+            item.timeZone = items[copyfrom].timeZone;
+            // dateTitle and saved are not copied, so the copy keeps clsItem's defaults for them.
             item.guid = items[copyfrom].guid;
             items.Add(item);
             // find for return purposes
@@ -218,7 +218,7 @@ namespace Podcaster
             xml += "  <itunes:author>" + author + "</itunes:author>" + Environment.NewLine;
             xml += "  <itunes:summary>" + summary + "</itunes:summary>" + Environment.NewLine;
             xml += "  <description>" + description + "</description>" + Environment.NewLine;
-            xml += "  <itunes:explicit>" + itunesExplicit + "</itunes:explicit>" + Environment.NewLine + Environment.NewLine;
+            xml += "  <itunes:explicit>" + (itunesExplicit ? "yes" : "no") + "</itunes:explicit>" + Environment.NewLine + Environment.NewLine;
             xml += "  <itunes:owner>" + Environment.NewLine;
             xml += "    <itunes:name>" + ownerName + "</itunes:name>" + Environment.NewLine;
             xml += "    <itunes:email>" + ownerEmail + "</itunes:email>" + Environment.NewLine;
@@ -259,18 +259,18 @@ namespace Podcaster
                         // after a single space.
                         xml += "    <pubDate>" + episode.pubDate + " " + episode.timeZone + "</pubDate>" + Environment.NewLine;
                         xml += "    <itunes:author>" + episode.author + "</itunes:author>" + Environment.NewLine;
-                        xml += "    <itunes:block>" + episode.block + "</itunes:block>" + Environment.NewLine;
+                        xml += "    <itunes:block>" + (episode.block ? "yes" : "no") + "</itunes:block>" + Environment.NewLine;
                         // Image, enclosure and guid paths are relative, and selfURL is put back in
                         // front of them here. ImportXML removes it.
                         xml += "    <itunes:image href=" + '"' + selfURL + "/" + episode.image + '"' + " />" + Environment.NewLine;
                         xml += "    <itunes:duration>" + episode.duration + "</itunes:duration>" + Environment.NewLine;
-                        xml += "    <itunes:explicit>" + episode.itunesExplicit + "</itunes:explicit>" + Environment.NewLine;
+                        xml += "    <itunes:explicit>" + (episode.itunesExplicit ? "yes" : "no") + "</itunes:explicit>" + Environment.NewLine;
                         xml += "    <itunes:order>" + episode.order + "</itunes:order>" + Environment.NewLine;
                         xml += "    <itunes:keywords>" + episode.keywords + "</itunes:keywords>" + Environment.NewLine;
                         xml += "    <itunes:subtitle>" + episode.subtitle + "</itunes:subtitle>" + Environment.NewLine;
                         xml += "    <itunes:summary>" + episode.summary + "</itunes:summary>" + Environment.NewLine;
                         xml += "    <enclosure url=" + '"' + selfURL + "/" + episode.media + '"' + " length=" + '"' + episode.length + '"' + " type=" + '"' + episode.mediatype + '"' + " />" + Environment.NewLine;
-                        xml += "    <guid>" + episode.guid + "</guid>" + Environment.NewLine;
+                        xml += "    <guid>" + selfURL + "/" + episode.guid + "</guid>" + Environment.NewLine;
                         xml += "  </item>" + Environment.NewLine;
                     }
                 }
