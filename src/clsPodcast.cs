@@ -202,28 +202,40 @@ namespace Podcaster
         }
 
         /// <summary>
+        /// Escapes "&amp;", "&lt;" and "&gt;" in a value that ExportXML writes, so text read from a
+        /// feed is written back as well-formed XML. A null value is written as nothing.
+        /// </summary>
+        private static string Escape(string value)
+        {
+            return (value ?? "").Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
+        }
+
+        /// <summary>
         /// Add/edit tags based on the contents of this object
         /// </summary>
         public string ExportXML()
         {
+            // Paths are written under selfURL and one "/", or whole when selfURL is empty, as
+            // ImportXML keeps them when a feed has no atom:link.
+            string root = selfURL == "" ? "" : selfURL + "/";
             string xml = "<?xml version=" + '"' + "1.0" + '"' + " encoding=" + '"' + "UTF-8" + '"' + "?>" + Environment.NewLine;
             xml += "<rss version=" + '"' + "2.0" + '"' + " xmlns:itunes=" + '"' + "http://www.itunes.com/dtds/podcast-1.0.dtd" + '"' + " xmlns:atom=" + '"' + "http://www.w3.org/2005/Atom" + '"' + ">" + Environment.NewLine + Environment.NewLine;
             xml += "<channel>" + Environment.NewLine;
-            xml += "<atom:link href=" + '"' + selfURL + '"' + " rel=" + '"' + "self" + '"' + " type=" + '"' + "application/rss+xml" + '"' + " />" + Environment.NewLine + Environment.NewLine;
-            xml += "  <title>" + title + "</title>" + Environment.NewLine;
-            xml += "  <link>" + link + "</link>" + Environment.NewLine;
-            xml += "  <language>" + language + "</language>" + Environment.NewLine;
-            xml += "  <copyright>" + copyright + "</copyright>" + Environment.NewLine;
-            xml += "  <itunes:subtitle>" + subtitle + "</itunes:subtitle>" + Environment.NewLine;
-            xml += "  <itunes:author>" + author + "</itunes:author>" + Environment.NewLine;
-            xml += "  <itunes:summary>" + summary + "</itunes:summary>" + Environment.NewLine;
-            xml += "  <description>" + description + "</description>" + Environment.NewLine;
+            xml += "<atom:link href=" + '"' + Escape(selfURL) + '"' + " rel=" + '"' + "self" + '"' + " type=" + '"' + "application/rss+xml" + '"' + " />" + Environment.NewLine + Environment.NewLine;
+            xml += "  <title>" + Escape(title) + "</title>" + Environment.NewLine;
+            xml += "  <link>" + Escape(link) + "</link>" + Environment.NewLine;
+            xml += "  <language>" + Escape(language) + "</language>" + Environment.NewLine;
+            xml += "  <copyright>" + Escape(copyright) + "</copyright>" + Environment.NewLine;
+            xml += "  <itunes:subtitle>" + Escape(subtitle) + "</itunes:subtitle>" + Environment.NewLine;
+            xml += "  <itunes:author>" + Escape(author) + "</itunes:author>" + Environment.NewLine;
+            xml += "  <itunes:summary>" + Escape(summary) + "</itunes:summary>" + Environment.NewLine;
+            xml += "  <description>" + Escape(description) + "</description>" + Environment.NewLine;
             xml += "  <itunes:explicit>" + (itunesExplicit ? "yes" : "no") + "</itunes:explicit>" + Environment.NewLine + Environment.NewLine;
             xml += "  <itunes:owner>" + Environment.NewLine;
-            xml += "    <itunes:name>" + ownerName + "</itunes:name>" + Environment.NewLine;
-            xml += "    <itunes:email>" + ownerEmail + "</itunes:email>" + Environment.NewLine;
+            xml += "    <itunes:name>" + Escape(ownerName) + "</itunes:name>" + Environment.NewLine;
+            xml += "    <itunes:email>" + Escape(ownerEmail) + "</itunes:email>" + Environment.NewLine;
             xml += "  </itunes:owner>" + Environment.NewLine + Environment.NewLine;
-            xml += "  <itunes:image href=" + '"' + selfURL + "/" + image + '"' + " />" + Environment.NewLine;
+            xml += "  <itunes:image href=" + '"' + Escape(root + image) + '"' + " />" + Environment.NewLine;
             xml += "  <itunes:category text=" + '"' + _category + '"' + " />" + Environment.NewLine + Environment.NewLine + Environment.NewLine;
             // create each episode node entry
             int loorder = 999999999, horder = 0;
@@ -254,23 +266,23 @@ namespace Podcaster
                     if (episode.order == order)
                     {
                         xml += "  <item>" + Environment.NewLine;
-                        xml += "    <title>" + episode.title + "</title>" + Environment.NewLine;
+                        xml += "    <title>" + Escape(episode.title) + "</title>" + Environment.NewLine;
                         // pubDate is stored without its zone, and the zone is added back here
                         // after a single space.
-                        xml += "    <pubDate>" + episode.pubDate + " " + episode.timeZone + "</pubDate>" + Environment.NewLine;
-                        xml += "    <itunes:author>" + episode.author + "</itunes:author>" + Environment.NewLine;
+                        xml += "    <pubDate>" + Escape(episode.pubDate + " " + episode.timeZone) + "</pubDate>" + Environment.NewLine;
+                        xml += "    <itunes:author>" + Escape(episode.author) + "</itunes:author>" + Environment.NewLine;
                         xml += "    <itunes:block>" + (episode.block ? "yes" : "no") + "</itunes:block>" + Environment.NewLine;
                         // Image, enclosure and guid paths are relative, and selfURL is put back in
                         // front of them here. ImportXML removes it.
-                        xml += "    <itunes:image href=" + '"' + selfURL + "/" + episode.image + '"' + " />" + Environment.NewLine;
-                        xml += "    <itunes:duration>" + episode.duration + "</itunes:duration>" + Environment.NewLine;
+                        xml += "    <itunes:image href=" + '"' + Escape(root + episode.image) + '"' + " />" + Environment.NewLine;
+                        xml += "    <itunes:duration>" + Escape(episode.duration) + "</itunes:duration>" + Environment.NewLine;
                         xml += "    <itunes:explicit>" + (episode.itunesExplicit ? "yes" : "no") + "</itunes:explicit>" + Environment.NewLine;
                         xml += "    <itunes:order>" + episode.order + "</itunes:order>" + Environment.NewLine;
-                        xml += "    <itunes:keywords>" + episode.keywords + "</itunes:keywords>" + Environment.NewLine;
-                        xml += "    <itunes:subtitle>" + episode.subtitle + "</itunes:subtitle>" + Environment.NewLine;
-                        xml += "    <itunes:summary>" + episode.summary + "</itunes:summary>" + Environment.NewLine;
-                        xml += "    <enclosure url=" + '"' + selfURL + "/" + episode.media + '"' + " length=" + '"' + episode.length + '"' + " type=" + '"' + episode.mediatype + '"' + " />" + Environment.NewLine;
-                        xml += "    <guid>" + selfURL + "/" + episode.guid + "</guid>" + Environment.NewLine;
+                        xml += "    <itunes:keywords>" + Escape(episode.keywords) + "</itunes:keywords>" + Environment.NewLine;
+                        xml += "    <itunes:subtitle>" + Escape(episode.subtitle) + "</itunes:subtitle>" + Environment.NewLine;
+                        xml += "    <itunes:summary>" + Escape(episode.summary) + "</itunes:summary>" + Environment.NewLine;
+                        xml += "    <enclosure url=" + '"' + Escape(root + episode.media) + '"' + " length=" + '"' + episode.length + '"' + " type=" + '"' + Escape(episode.mediatype) + '"' + " />" + Environment.NewLine;
+                        xml += "    <guid>" + Escape(root + episode.guid) + "</guid>" + Environment.NewLine;
                         xml += "  </item>" + Environment.NewLine;
                     }
                 }
@@ -298,6 +310,11 @@ namespace Podcaster
             while (txr.Read())
             {
                 XmlNodeType nType = txr.NodeType;
+                // Text inside a CDATA section is read the same as plain text.
+                if (nType == XmlNodeType.CDATA)
+                {
+                    nType = XmlNodeType.Text;
+                }
                 // Nothing is read until a channel element opens. The loop stops when channel
                 // closes, so content after it is ignored.
                 if (nType == XmlNodeType.Element && txr.Name.ToLower() == "channel")
@@ -402,13 +419,13 @@ namespace Podcaster
                         {
                             n.title = txr.Value;
                         }
-                        // The last three characters are taken as the zone. For example, "Tue, 01
+                        // The text after the last space is taken as the zone. For example, "Tue, 01
                         // Mar 2011 10:00:00 CST" gives timeZone "CST" and pubDate "Tue, 01 Mar
-                        // 2011 10:00:00". A value shorter than three characters throws.
+                        // 2011 10:00:00", and "+0000" is taken whole the same way.
                         if (lastTagName == "pubdate" && nType == XmlNodeType.Text)
                         {
                             n.pubDate = txr.Value;
-                            n.timeZone = n.pubDate.Substring(n.pubDate.Length - 3, 3);
+                            n.timeZone = n.pubDate.Substring(n.pubDate.LastIndexOf(' ') + 1);
                             n.pubDate = n.pubDate.Replace(" " + n.timeZone, "");
                         }
                         if (lastTagName == "itunes:author" && nType == XmlNodeType.Text)
@@ -482,13 +499,20 @@ namespace Podcaster
                     break;
                 }
             }
-            // just make a few last changes to make things easier on us
-            image = image.Replace(selfURL + "/", "");
+            // just make a few last changes to make things easier on us. A feed without atom:link
+            // leaves selfURL empty, and then the paths are kept whole.
+            if (selfURL != "")
+            {
+                image = image.Replace(selfURL + "/", "");
+            }
             foreach (clsItem epi in this.items)
             {
-                epi.image = epi.image.Replace(selfURL + "/", "");
-                epi.media = epi.media.Replace(selfURL + "/", "");
-                epi.guid = epi.guid.Replace(selfURL + "/", "");
+                if (selfURL != "")
+                {
+                    epi.image = epi.image.Replace(selfURL + "/", "");
+                    epi.media = epi.media.Replace(selfURL + "/", "");
+                    epi.guid = epi.guid.Replace(selfURL + "/", "");
+                }
                 // A guid that is the same as the media path is cleared.
                 if (epi.media == epi.guid)
                 {

@@ -24,7 +24,7 @@ namespace Podcaster.Tests
             "  <itunes:subtitle>Soil talk</itunes:subtitle>\n" +
             "  <itunes:author>Green</itunes:author>\n" +
             "  <itunes:summary>All about soil</itunes:summary>\n" +
-            "  <description>Weekly</description>\n" +
+            "  <description><![CDATA[Weekly <b>Q&A</b>]]></description>\n" +
             "  <itunes:explicit>YES</itunes:explicit>\n" +
             "  <itunes:owner>\n" +
             "    <itunes:name>Pat</itunes:name>\n" +
@@ -49,7 +49,7 @@ namespace Podcaster.Tests
             "  </item>\n" +
             "  <item>\n" +
             "    <title>Seeds</title>\n" +
-            "    <pubDate>Tue, 08 Mar 2011 10:00:00 CST</pubDate>\n" +
+            "    <pubDate>Tue, 08 Mar 2011 10:00:00 +0000</pubDate>\n" +
             "    <itunes:order>2</itunes:order>\n" +
             "    <enclosure url=\"http://media.example.org/garden/seeds.mp3\" length=\"99\" type=\"audio/mp4\" />\n" +
             "    <guid>http://media.example.org/garden/seeds.mp3</guid>\n" +
@@ -122,7 +122,7 @@ namespace Podcaster.Tests
             Assert.Equal("Soil talk", podcast.subtitle);
             Assert.Equal("Green", podcast.author);
             Assert.Equal("All about soil", podcast.summary);
-            Assert.Equal("Weekly", podcast.description);
+            Assert.Equal("Weekly <b>Q&A</b>", podcast.description);
             Assert.True(podcast.itunesExplicit);
             Assert.Equal("Pat", podcast.ownerName);
             Assert.Equal("pat@example.org", podcast.ownerEmail);
@@ -149,6 +149,8 @@ namespace Podcaster.Tests
             Assert.Equal("episodes/compost", compost.guid);
 
             clsItem seeds = podcast.items[1];
+            Assert.Equal("Tue, 08 Mar 2011 10:00:00", seeds.pubDate);
+            Assert.Equal("+0000", seeds.timeZone);
             Assert.False(seeds.block);
             Assert.False(seeds.itunesExplicit);
             Assert.Equal("seeds.mp3", seeds.media);
@@ -175,10 +177,15 @@ namespace Podcaster.Tests
             Assert.Contains("<itunes:category text=\"Home &amp; Garden\" />", xml);
             Assert.Contains("</description>" + Environment.NewLine + "  <itunes:explicit>yes</itunes:explicit>", xml);
             Assert.Contains("<itunes:block>yes</itunes:block>", xml);
+            Assert.Contains("<description>Weekly &lt;b&gt;Q&amp;A&lt;/b&gt;</description>", xml);
 
-            // Read back and written again, the explicit and block flags and the guid come out as
-            // they went in.
+            // Read back and written again, the flags, the guid and the escaped text come out as they
+            // went in.
             Assert.Equal(xml, new clsPodcast(xml).ExportXML());
+
+            // Without atom:link there is no selfURL, and a path is read and written whole.
+            string bare = new clsPodcast(FeedWithItem("<enclosure url=\"http://a.org/e.mp3\" length=\"1\" type=\"audio/mpeg\" />")).ExportXML();
+            Assert.Contains("<enclosure url=\"http://a.org/e.mp3\"", bare);
         }
 
         [Fact]
@@ -186,7 +193,6 @@ namespace Podcaster.Tests
         {
             Assert.Throws<FormatException>(() => new clsPodcast(FeedWithItem("<itunes:order>first</itunes:order>")));
             Assert.Throws<ArgumentNullException>(() => new clsPodcast(FeedWithItem("<enclosure url=\"a.mp3\" type=\"audio/mpeg\" />")));
-            Assert.Throws<ArgumentOutOfRangeException>(() => new clsPodcast(FeedWithItem("<pubDate>AM</pubDate>")));
         }
 
         static string FeedWithItem(string inner)
