@@ -140,15 +140,15 @@ namespace Podcaster
             item.title = "New Episode";
 
             // cleanup the item order
-            int ho = 0;
+            int highestOrder = 0;
             foreach (clsItem episode in items)
             {
-                if(episode.order > ho)
+                if(episode.order > highestOrder)
                 {
-                    ho = episode.order;
+                    highestOrder = episode.order;
                 }
             }
-            item.order = ho + 1;
+            item.order = highestOrder + 1;
 
             items.Add(item);
             return items.Count - 1;
