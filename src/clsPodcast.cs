@@ -239,15 +239,15 @@ namespace Podcaster
             xml += "  <itunes:category text=" + '"' + _category + '"' + " />" + Environment.NewLine + Environment.NewLine + Environment.NewLine;
             // create each episode node entry
             int loorder = 999999999, horder = 0;
-            foreach (clsItem orders in items)
+            foreach (clsItem episode in items)
             {
-                if (orders.order < loorder)
+                if (episode.order < loorder)
                 {
-                    loorder = orders.order;
+                    loorder = episode.order;
                 }
-                if (orders.order > horder)
+                if (episode.order > horder)
                 {
-                    horder = orders.order;
+                    horder = episode.order;
                 }
             }
             // Each order value costs one full pass over the list, so a wide gap between the lowest
