@@ -304,7 +304,7 @@ namespace Podcaster
             txr.Read();
             bool channel = false;
             bool owner = false;
-            bool items = false;
+            bool item = false;
             clsItem n = null;
             string lastTagName = "";
             while (txr.Read())
@@ -332,7 +332,7 @@ namespace Podcaster
                     }
                     // Channel and item share tag names such as title and itunes:summary. Channel
                     // fields are only read outside an item so item text cannot overwrite them.
-                    if (!items)
+                    if (!item)
                     {
                         if (lastTagName == "atom:link" && nType == XmlNodeType.Element)
                         {
@@ -410,10 +410,10 @@ namespace Podcaster
                     // item group
                     if (nType == XmlNodeType.Element && txr.Name.ToLower() == "item")
                     {
-                        items = true;
+                        item = true;
                         n = new clsItem();
                     }
-                    if (items)
+                    if (item)
                     {
                         if (lastTagName == "title" && nType == XmlNodeType.Text)
                         {
@@ -484,7 +484,7 @@ namespace Podcaster
                         n.saved = true;
                         this.items.Add(n);
                         n = null;
-                        items = false;
+                        item = false;
                     }
                     // Clearing the name at every closing tag keeps whitespace or text that follows
                     // it from being read into the field just closed.
